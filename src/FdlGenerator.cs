@@ -1,4 +1,4 @@
-using MessageFilter;
+using static VisualEther.MessageFilter;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -93,7 +93,7 @@ namespace VisualEther
             // order decides which rule wins.
             var status = m_filterManager.AddFDLStatement(ref m_FDLContents, this);
 
-            if (status == StatementStatus.OK)
+            if (status == StatementStatus.AddedStatement)
             {
                 // The detail page is written only for packets that produced a statement. Each page
                 // is named after its frame number.
@@ -170,7 +170,7 @@ namespace VisualEther
 
             if (!Startup.IsFileAlreadyPresent(htmlSourcePath, htmlDestinationPath))
             {
-                Utilities.DirectoryCopy(htmlSourcePath, htmlDestinationPath, false);
+                FileInstaller.DirectoryCopy(htmlSourcePath, htmlDestinationPath, false);
             }
         }
 
@@ -186,7 +186,7 @@ namespace VisualEther
 
                 // The log file name becomes the feature title, converted so it is valid as an FDL
                 // opcode string.
-                featureName = global::MessageFilter.Utilities.ConvertToFdlOpcodeString(featureName);
+                featureName = MessageFilter.Utilities.ConvertToFdlOpcodeString(featureName);
 
                 AddFdlHeader(fdlFile, featureName);
            
@@ -212,8 +212,8 @@ namespace VisualEther
         {
             get
             {
-                m_hostsTextFile = global::MessageFilter.Utilities.RemoveConsecutiveCharacters(m_hostsTextFile, ' ');
-                m_hostsTextFile = global::MessageFilter.Utilities.RemoveConsecutiveCharacters(m_hostsTextFile, '\t');
+                m_hostsTextFile = MessageFilter.Utilities.RemoveConsecutiveCharacters(m_hostsTextFile, ' ');
+                m_hostsTextFile = MessageFilter.Utilities.RemoveConsecutiveCharacters(m_hostsTextFile, '\t');
                 return m_hostsTextFile;
             }
 
@@ -375,8 +375,8 @@ namespace VisualEther
 
                     while (aLine != null)
                     {
-                        aLine = global::MessageFilter.Utilities.RemoveConsecutiveCharacters(aLine, ' ');
-                        aLine = global::MessageFilter.Utilities.RemoveConsecutiveCharacters(aLine, '\t');
+                        aLine = MessageFilter.Utilities.RemoveConsecutiveCharacters(aLine, ' ');
+                        aLine = MessageFilter.Utilities.RemoveConsecutiveCharacters(aLine, '\t');
 
                         string[] lineEntries = aLine.Split(new Char[] { ' ', '\t' });
 
@@ -732,13 +732,12 @@ namespace VisualEther
             {
                 int maxDepth = 0;
 
-                // Only the first entry's depth is ever read, so that entry sets the nesting level
-                // used for every declaration.
+                // The deepest entry sets the nesting level used for every declaration.
                 foreach (var nodeKeyValuePair in objectInfo)
                 {
-                    if (objectInfo.First().Value.Depth > maxDepth)
+                    if (nodeKeyValuePair.Value.Depth > maxDepth)
                     {
-                        maxDepth = objectInfo.First().Value.Depth;
+                        maxDepth = nodeKeyValuePair.Value.Depth;
                     }
                 }
 

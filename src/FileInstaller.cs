@@ -44,7 +44,7 @@ namespace VisualEther
             }
         }
         
-        private static void DirectoryCopy(string sourceDirName, string destDirName, bool copySubDirs)
+        internal static void DirectoryCopy(string sourceDirName, string destDirName, bool copySubDirs)
         {
 
             // Get the subdirectories for the specified directory.

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
-using VisualEther.XSLT;
 
 namespace VisualEther
 {

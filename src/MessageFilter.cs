@@ -490,8 +490,7 @@ namespace VisualEther
 			{
 				show = showname;
 			}
-			// This condition never holds after the step above, so showname is never changed here.
-			if (!string.IsNullOrEmpty(showname)&&(string.IsNullOrEmpty(show)))
+			if (!string.IsNullOrEmpty(show)&&(string.IsNullOrEmpty(showname)))
 			{
 				showname = show;
 			}

@@ -267,6 +267,12 @@ namespace VisualEther
             callback.DisplayMessage("Generating PDML file from PCAP: " + wiresharkLogFilePath, ProgressWindow.MessageType.INFORMATION);
 
             process.StartInfo.Arguments = String.Format("\"{0}\" \"{1}\"", wiresharkLogFilePath, rawFilePath); 
+            // Outside Windows the script is a POSIX sh script, run through /bin/sh.
+            if (!IsWindows)
+            {
+                process.StartInfo.Arguments = "\"" + pcap2pdmlScript + "\" " + process.StartInfo.Arguments;
+                process.StartInfo.FileName = "/bin/sh";
+            }
             // Shell execute is needed to start a ".bat" file; the output redirection in the script
             // runs inside that shell.
             process.StartInfo.UseShellExecute = true;
@@ -340,17 +346,12 @@ namespace VisualEther
             //
             // Use a single batch file 
             //
-            string scriptPath = Path.Combine(wiresharkLogFileDirectory, "pcap2pdml.bat");
-            // An existing batch file is reused and never rewritten, so a changed tshark path in
-            // the options does not reach a script that was written earlier.
-            if (File.Exists(scriptPath))
-            {
-                return scriptPath;
-            }
+            string scriptPath = Path.Combine(wiresharkLogFileDirectory, IsWindows ? "pcap2pdml.bat" : "pcap2pdml.sh");
+            // The script is written on each run, so a changed tshark path in the options reaches it.
 
-            // %1 is the capture and %2 is the raw PDML output path, which are passed quoted in
-            // that order by ConvertToPdml.
-            string scriptContents = String.Format("\"{0}\" -r %1 -T pdml > %2\n", 
+            // %1 ("$1" in sh) is the capture and %2 ("$2") is the raw PDML output path, which are
+            // passed quoted in that order by ConvertToPdml.
+            string scriptContents = String.Format(IsWindows ? "\"{0}\" -r %1 -T pdml > %2\n" : "\"{0}\" -r \"$1\" -T pdml > \"$2\"\n", 
                 OptionsForm.Config.TsharkPath
                 );
 
@@ -358,6 +359,8 @@ namespace VisualEther
 
             return scriptPath;
         }
+
+        private static bool IsWindows => Environment.OSVersion.Platform == PlatformID.Win32NT;
 
         public static bool IsFileAlreadyPresent(string sourceFilePath, string targetFilePath)
         {
@@ -464,8 +467,7 @@ namespace VisualEther
             // 
             // Load the Host file if any
             //
-            int lastSlashPosition = pdmlFile.LastIndexOf('\\');
-            string xmiLogFileDirectory = pdmlFile.Substring(0, lastSlashPosition);
+            string xmiLogFileDirectory = Path.GetDirectoryName(pdmlFile);
 
             m_fdlGenerator.GenerateHostsDictionary(xmiLogFileDirectory);
 

@@ -388,6 +388,7 @@ namespace VisualEther
             this.sumatraPdfPathBrowseButton.Size = new System.Drawing.Size(75, 23);
             this.sumatraPdfPathBrowseButton.TabIndex = 26;
             this.sumatraPdfPathBrowseButton.Text = "Browse";
+            this.sumatraPdfPathBrowseButton.Click += new System.EventHandler(this.sumatraPdfPathBrowseButton_Click);
             // 
             // sumatraPdfEditBox
             // 
@@ -659,6 +660,19 @@ namespace VisualEther
             }
         }
 
+
+        private void sumatraPdfPathBrowseButton_Click(object sender, System.EventArgs e)
+        {
+            OpenFileDialog Browser = new OpenFileDialog();
+
+            Browser.InitialDirectory = "c:\\Program Files";
+            Browser.RestoreDirectory = true;
+
+            if (Browser.ShowDialog() == DialogResult.OK)
+            {
+                sumatraPdfEditBox.Text = Browser.FileName;
+            }
+        }
 
         /// <summary>
         /// Backspace is let through so digits can still be deleted. Any other non-digit key press
