@@ -851,7 +851,7 @@ namespace VisualEther
                     MessageBoxButtons.YesNo,
                     MessageBoxIcon.Error) == DialogResult.Yes)
                 {
-                    Process.Start(downloadUrl);
+                    Utilities.OpenWithShell(downloadUrl);
                 }
             }
         }
@@ -1053,14 +1053,11 @@ namespace VisualEther
             }
             else if (OptionsForm.Config.ActionAfterGenerateDiagrams == "Open Folder Containing Generated Diagrams")
             {
-                Process process = new Process();
                 // Same folder rule as the PDF path: the current directory for version 6, or its
                 // "document" subfolder otherwise.
-                process.StartInfo.FileName = eventStudioVersion6 ? Directory.GetCurrentDirectory() : Path.Combine(
+                Utilities.OpenWithShell(eventStudioVersion6 ? Directory.GetCurrentDirectory() : Path.Combine(
                     Directory.GetCurrentDirectory(),
-                    "document");
-                process.StartInfo.Verb = "Open";
-                process.Start();
+                    "document"));
             }
         }
 
@@ -1078,14 +1075,12 @@ namespace VisualEther
                     process.StartInfo.FileName = OptionsForm.Config.SumatraPdfPath;
                     // Quoted so that paths with spaces reach the viewer as one argument.
                     process.StartInfo.Arguments = "\"" + pdfDoc + "\"";
+                    process.Start();
                 }
                 else
                 {
-                    process.StartInfo.FileName = pdfDoc;
-                    process.StartInfo.Verb = "Open";
+                    Utilities.OpenWithShell(pdfDoc);
                 }
-
-                process.Start();
 
                 process = null;
             }
@@ -1230,13 +1225,7 @@ namespace VisualEther
                 }
                 else
                 {
-                    Process process = new Process();
-
-                    process.StartInfo.FileName = wiresharkPcapFile;
-
-                    process.StartInfo.Verb = "Open";
-
-                    process.Start();
+                    Utilities.OpenWithShell(wiresharkPcapFile);
                 }
             }
             catch (Exception)
@@ -1349,10 +1338,7 @@ namespace VisualEther
                 FdlGenerator.SetupSequenceProject();
 
                 // Opening a directory with the Open verb shows it in the file browser.
-                process.StartInfo.FileName = Path.GetDirectoryName(FdlGenerator.SequenceProjectFile);
-                process.StartInfo.Verb = "Open";
-
-                process.Start();
+                Utilities.OpenWithShell(Path.GetDirectoryName(FdlGenerator.SequenceProjectFile));
             }
             catch (Exception)
             {
@@ -1363,31 +1349,31 @@ namespace VisualEther
 
         private void appHeader_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start(gettingStartedUrl);
+            Utilities.OpenWithShell(gettingStartedUrl);
         }
         private void appHeaderLabel1_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start(gettingStartedUrl);
+            Utilities.OpenWithShell(gettingStartedUrl);
         }
 
         private void AppHeaderLabel2_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start(gettingStartedUrl);
+            Utilities.OpenWithShell(gettingStartedUrl);
         }
 
         private void GetStartedbutton_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start(gettingStartedUrl);
+            Utilities.OpenWithShell(gettingStartedUrl);
         }
 
         private void DownloadVisualStudioCodeAndEventStudioExtensionToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start(vscodeAndEventStudioDownloadUrl);
+            Utilities.OpenWithShell(vscodeAndEventStudioDownloadUrl);
         }
 
         private void RequestProfessionalEditionTrialToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start("https://www.sequencetools.example/VisualEther/trial.htm");
+            Utilities.OpenWithShell("https://www.sequencetools.example/VisualEther/trial.htm");
         }
 
         private void ActivateLicenseToolStripMenuItem_Click(object sender, EventArgs e)
@@ -1436,7 +1422,7 @@ namespace VisualEther
 
         private void buyProfessionalEditionToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start("https://www.sequencetools.example/VisualEther/Order.htm");
+            Utilities.OpenWithShell("https://www.sequencetools.example/VisualEther/Order.htm");
         }
     }
 }

@@ -84,6 +84,22 @@ namespace VisualEther
             MoveWindow(mainWindow, left, area.Top, halfWidth, area.Height, true);
         }
 
+        /// <summary>
+        /// Opens a link, folder or document in the desktop's own program: through the shell on
+        /// Windows, elsewhere through xdg-open with the target as one argument.
+        /// </summary>
+        public static void OpenWithShell(string target)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                Process.Start(new ProcessStartInfo(target) { Verb = "Open" });
+            }
+            else
+            {
+                Process.Start(new ProcessStartInfo("xdg-open", "\"" + target + "\"") { UseShellExecute = false });
+            }
+        }
+
         [DllImport("user32.dll")]
         private static extern bool MoveWindow(IntPtr hWnd, int x, int y, int width, int height, bool repaint);
     }
