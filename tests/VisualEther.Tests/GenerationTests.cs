@@ -5,6 +5,7 @@ using static VisualEther.Tests.VEther;
 
 namespace VisualEther.Tests
 {
+    [Collection("Settings")]
     public class GenerationTests
     {
         [Fact]

@@ -4,6 +4,7 @@ using Xunit;
 
 namespace VisualEther.Tests
 {
+    [Collection("Settings")]
     public class OptionsFormTests
     {
         private static T Find<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true)[0];

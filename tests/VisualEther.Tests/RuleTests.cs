@@ -4,6 +4,7 @@ using static VisualEther.Tests.VEther;
 
 namespace VisualEther.Tests
 {
+    [Collection("Settings")]
     public class RuleTests
     {
         private const string Next = ",\r\n\t\t\t\t";

@@ -4,6 +4,7 @@ using Xunit;
 
 namespace VisualEther.Tests
 {
+    [Collection("Settings")]
     public class StartTests
     {
         [Fact]
