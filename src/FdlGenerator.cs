@@ -59,9 +59,8 @@ namespace VisualEther
             PacketList.Clear();
             int nestingLevel = 0;
 
-            // Read() runs before the flag is tested, so one extra node past the closing packet tag
-            // is consumed before the loop exits.
-            while (reader.Read() && readOneMorePacketElement)
+            // The flag is tested before Read(), so the reader stops on the closing packet tag.
+            while (readOneMorePacketElement && reader.Read())
             {
                 reader.MoveToContent();
 
@@ -206,14 +205,12 @@ namespace VisualEther
         }
 
         /// <summary>
-        /// The getter collapses runs of spaces and tabs in the stored path every time it is read.
+        /// The path as stored.
         /// </summary>
         public string HostsTextFile
         {
             get
             {
-                m_hostsTextFile = MessageFilter.Utilities.RemoveConsecutiveCharacters(m_hostsTextFile, ' ');
-                m_hostsTextFile = MessageFilter.Utilities.RemoveConsecutiveCharacters(m_hostsTextFile, '\t');
                 return m_hostsTextFile;
             }
 
@@ -359,8 +356,8 @@ namespace VisualEther
                 HostsTextFile = HostsTextFile.Trim();
             }
 
-            // Cleared before parsing, so an error partway through leaves the entries read up to
-            // that point, and no entries if the file is empty.
+            // Cleared before parsing, and again when the file is ignored, so a refused or empty
+            // file leaves no entries.
             ipAddressToHostNameTranslator.Clear();
 
             int? dotCount = null;
@@ -478,16 +475,19 @@ namespace VisualEther
                 }
                 catch (ArgumentNullException e)
                 {
+                    ipAddressToHostNameTranslator.Clear();
                     MessageBox.Show(e.Message + @" Ignoring HOSTS.txt file.");
                     return;
                 }
                 catch (ArgumentException e)
                 {
+                    ipAddressToHostNameTranslator.Clear();
                     MessageBox.Show(e.Message + @" Ignoring HOSTS.txt file.");
                     return;
                 }
                 catch (FormatException e)
                 {
+                    ipAddressToHostNameTranslator.Clear();
                     MessageBox.Show(e.Message + @" Ignoring HOSTS.txt file.");
                     return;
                 }

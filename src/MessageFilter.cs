@@ -360,9 +360,8 @@ namespace VisualEther
 
       ReadAttribute( reader );
 
-			// The end condition is checked after Read, so one extra node is consumed past the
-			// closing tag.
-			while ( ( reader.Read() ) && ( bDone ) )
+			// The end condition is checked before Read, so the reader stops on the closing tag.
+			while ( ( bDone ) && ( reader.Read() ) )
 			{
 				reader.MoveToContent();
 				switch ( reader.NodeType )
@@ -583,8 +582,8 @@ namespace VisualEther
 
       if ( m_opcode.Found && m_source.Found && m_destination.Found )
       {
-        sourceEndpoint = new MessageEndpoint( m_source );
-        destinationEndpoint = new MessageEndpoint( m_destination );
+        sourceEndpoint = FdlGenerator.GetHostEndpoint( m_source );
+        destinationEndpoint = FdlGenerator.GetHostEndpoint( m_destination );
 
         // The entity limit is checked before the hosts-file and protocol filters, so a packet that
         // would be rejected anyway can still report TooManyEntities.
@@ -840,7 +839,7 @@ namespace VisualEther
       {
 				bool bDone = true;
 				// Reads child elements until the closing tag that matches this node's role.
-				while ( ( reader.Read() )&& ( bDone ) )
+				while ( ( bDone ) && ( reader.Read() ) )
 				{
 					reader.MoveToContent();
 					switch ( reader.NodeType )

@@ -49,15 +49,14 @@ namespace VisualEther
             nestingLevel = 0;
             InsertFrameHeader(fwriter);
 
+            // Elements with a null name or null display name are dropped first, so they take no
+            // part in output, nesting or naming.
+            m_packets.RemoveAll(packet => (packet.Name == null) || (packet.ShowName == null));
+
             for (var i = 0; i < m_packets.Count; i++)
             {
-                // Elements with a null name or null display name are skipped entirely, both for
-                // output and as the previous element in nesting comparisons.
-                if ((m_packets[i].Name != null) && (m_packets[i].ShowName != null))
-                {
-                    FixMissingNamesInPdml(i);
-                    InsertFrameElement(fwriter, i);
-                }
+                FixMissingNamesInPdml(i);
+                InsertFrameElement(fwriter, i);
             }
             Clear();
         }

@@ -36,6 +36,23 @@ namespace VisualEther.Tests
         }
 
         [Fact]
+        public void DetailPageLeavesFieldsWithoutANameOutOfNestingAndNaming()
+        {
+            var vether = new VEther();
+            vether.Diagram(
+                Template("<ip-message><opcode>t.op</opcode></ip-message>"),
+                Packet(1, "10.0.0.1", "10.0.0.2", Op("A"),
+                    "<field name=\"t.a\" showname=\"A: 1\" show=\"1\">" + Field("t.a1", "2") + "</field>", "<field show=\"nameless\"/>", Field("t.b", "3")),
+                Packet(2, "10.0.0.1", "10.0.0.2", Op("A"), "<field name=\"\" show=\"label\"/>", "<field show=\"nameless\"/>", Field("t.c", "4")));
+
+            string details = Path.Combine("trace.pdml", "document", "details");
+            string first = vether.Read(Path.Combine(details, "1.htm"));
+            Assert.Matches("A1: 2</li>\\s*</ul></li>\\s*<li><strong>t.b</strong> B: 3", first);
+            Assert.DoesNotContain("nameless", first);
+            Assert.Contains("<li><strong>t</strong> label", vether.Read(Path.Combine(details, "2.htm")));
+        }
+
+        [Fact]
         public void CommandLineConvertsACaptureOnceAndReusesItsPdml()
         {
             var vether = new VEther();

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
 using static VisualEther.Tests.VEther;
@@ -36,20 +39,21 @@ namespace VisualEther.Tests
 
         private static readonly string Template1 = Template("<ip-message><opcode display=\"brief\">t.op</opcode></ip-message>");
 
-        private static string Hosts(VEther vether, string hosts)
+        private static string Hosts(VEther vether, string hosts, string folder = "")
         {
-            vether.Write("HOSTS.txt", hosts);
+            Directory.CreateDirectory(Path.Combine(vether.Folder, folder));
+            vether.Write(Path.Combine(folder, "HOSTS.txt"), hosts);
             return vether.Run(
-                vether.Write("trace.pdml.xml", Pdml(Packet(1, "10.0.0.1", "10.0.0.2", Op("A")), Packet(2, "10.0.0.2", "10.0.0.3", Op("B")))),
+                vether.Write(Path.Combine(folder, "trace.pdml.xml"), Pdml(Packet(1, "10.0.0.1", "10.0.0.2", Op("A")), Packet(2, "10.0.0.2", "10.0.0.3", Op("B")))),
                 vether.Write("template.fxt.xml", Template1));
         }
 
-        private static string HostsDiagram(string hosts, bool limitToHostsFile = false)
+        private static string HostsDiagram(string hosts, bool limitToHostsFile = false, string folder = "")
         {
             var vether = new VEther(limitToHostsFile: limitToHostsFile);
-            string output = Hosts(vether, hosts);
+            string output = Hosts(vether, hosts, folder);
             Assert.True(output.Contains("Generated All Documents"), output);
-            return vether.Read("trace.pdml/sequence.fdl");
+            return vether.Read(Path.Combine(folder, "trace.pdml", "sequence.fdl"));
         }
 
         [Fact]
@@ -77,6 +81,10 @@ namespace VisualEther.Tests
             Assert.Contains("component: \"srv\" in \"dc\"", mixed);
             Assert.Contains("eternal: \"bob\" in \"srv\"", mixed);
             Assert.Contains("eternal: \"10.0.0.1\" in \"component\"", mixed);
+
+            // The path is used as it is, also where a folder's name holds two spaces in a row.
+            string spaced = HostsDiagram("10.0.0.1 alice\n10.0.0.2 bob\n", folder: "a  b");
+            Assert.Contains("\"A\"  : \"alice\" -> \"bob\"", spaced);
         }
 
         [Fact]
@@ -99,6 +107,52 @@ namespace VisualEther.Tests
             Assert.Contains("\"A\"  : \"alice\" -> \"bob\"", fdl);
             Assert.DoesNotContain("\"B\"", fdl);
             Assert.DoesNotContain("10.0.0.3", fdl);
+        }
+
+        [Fact]
+        public void EntityLimitCountsTheHostsNamesOfDeclaredEntities()
+        {
+            var vether = new VEther();
+            var hosts = new StringBuilder("10.0.3.1 n1\n10.0.3.2 n2\n");
+            var packets = new List<string>();
+            for (int i = 1; i <= 40; i++)
+            {
+                hosts.Append($"10.0.1.{i} s{i}\n10.0.2.{i} d{i}\n");
+                packets.Add(Packet(i, $"10.0.1.{i}", $"10.0.2.{i}", Op("A")));
+            }
+            // The 81st entity reaches the limit; then only messages between known entities are kept.
+            packets.Add(Packet(41, "10.0.3.1", "10.0.1.1", Op("A")));
+            packets.Add(Packet(42, "10.0.1.2", "10.0.2.3", Op("KEEP")));
+            packets.Add(Packet(43, "10.0.3.2", "10.0.1.1", Op("DROP")));
+            vether.Write("HOSTS.txt", hosts.ToString());
+
+            string output = vether.Run(vether.Write("trace.pdml.xml", Pdml(packets.ToArray())), vether.Write("template.fxt.xml", Template1));
+
+            Assert.Contains("too many entities", output);
+            string fdl = vether.Read(Path.Combine("trace.pdml", "sequence.fdl"));
+            Assert.Contains("\"KEEP\"  : \"s2\" -> \"d3\"", fdl);
+            Assert.DoesNotContain("DROP", fdl);
+            Assert.DoesNotContain("n2", fdl);
+        }
+
+        [Fact]
+        public void ElementsRightAfterAnEndTagAreRead()
+        {
+            const string address = "<source><address>ip.src</address></source><destination><address>ip.dst</address></destination>";
+            string oneLine = "<FXT><ip-message><opcode display=\"brief\" match=\"A\">t.op</opcode></ip-message>" +
+                "<message><opcode display=\"brief\" match=\"B\">t.op</opcode>" + address + "</message>" +
+                "<ip-message><opcode display=\"brief\" match=\"C\">t.op</opcode></ip-message></FXT>";
+
+            string fdl = new VEther().Diagram(oneLine,
+                Packet(1, "10.0.0.1", "10.0.0.2", Op("A")).TrimEnd(),
+                Packet(2, "10.0.0.2", "10.0.0.1", Op("B")).TrimEnd(),
+                Packet(3, "10.0.0.1", "10.0.0.2", Op("C")).TrimEnd(),
+                Packet(4, "10.0.0.2", "10.0.0.1", Op("A")).TrimEnd());
+
+            Assert.Contains("\"A\"  : \"10.0.0.1\" -> \"10.0.0.2\"  <HYPERLINK/1.htm>", fdl);
+            Assert.Contains("\"B\"  : \"10.0.0.2\" -> \"10.0.0.1\"  <HYPERLINK/2.htm>", fdl);
+            Assert.Contains("\"C\"  : \"10.0.0.1\" -> \"10.0.0.2\"  <HYPERLINK/3.htm>", fdl);
+            Assert.Contains("\"A\"  : \"10.0.0.2\" -> \"10.0.0.1\"  <HYPERLINK/4.htm>", fdl);
         }
 
         private static string LevelDiagram(string levelOfDetail) =>
