@@ -1332,7 +1332,6 @@ namespace VisualEther
 
         private void openProjectFolder_Click(object sender, EventArgs e)
         {
-            Process process = new Process();
             try
             {
                 FdlGenerator.SetupSequenceProject();

@@ -360,7 +360,7 @@ namespace VisualEther
             return scriptPath;
         }
 
-        private static bool IsWindows => Environment.OSVersion.Platform == PlatformID.Win32NT;
+        internal static bool IsWindows => Environment.OSVersion.Platform == PlatformID.Win32NT;
 
         public static bool IsFileAlreadyPresent(string sourceFilePath, string targetFilePath)
         {

@@ -90,7 +90,7 @@ namespace VisualEther
         /// </summary>
         public static void OpenWithShell(string target)
         {
-            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            if (Startup.IsWindows)
             {
                 Process.Start(new ProcessStartInfo(target) { Verb = "Open" });
             }
