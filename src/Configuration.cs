@@ -51,9 +51,10 @@ namespace VisualEther
         {
             get
             {
-                // Environment.Is64BitOperatingSystem picks the folder; the stored registry value,
-                // when present, always wins over this default.
-                string defaultTsharkPath = Is64BitOperatingSystem ? @"C:\Program Files\Wireshark\tshark.exe" : @"C:\Program Files (x86)\Wireshark\tshark.exe";
+                // Wireshark installs under Program Files on 64-bit and on 32-bit Windows, which has
+                // no Program Files (x86); the stored registry value, when present, always wins over
+                // this default.
+                string defaultTsharkPath = @"C:\Program Files\Wireshark\tshark.exe";
                 return (string)m_key.GetValue("Tshark Path", defaultTsharkPath);
             }
             set

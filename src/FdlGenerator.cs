@@ -323,9 +323,9 @@ namespace VisualEther
 
                 if (Node.IsPortRequired)
                 {
-                    // Keeps the port suffix by replacing only the address part of the original
-                    // name with the host object name.
-                    var port = nodeObject.Replace(ipAddressSplit[0], endpoint.FullObjectName);
+                    // Keeps the port suffix by replacing only the address part of the name, with
+                    // its spaces removed as in the key, with the host object name.
+                    var port = nodeObject.Replace(" .", ".").Replace(" :", ":").Replace(ipAddressSplit[0], endpoint.FullObjectName);
                     return new MessageEndpoint(endpoint.FullComponentName, endpoint.FullObjectName, port);
                 }
 
@@ -375,12 +375,11 @@ namespace VisualEther
                         aLine = MessageFilter.Utilities.RemoveConsecutiveCharacters(aLine, ' ');
                         aLine = MessageFilter.Utilities.RemoveConsecutiveCharacters(aLine, '\t');
 
-                        string[] lineEntries = aLine.Split(new Char[] { ' ', '\t' });
+                        string[] lineEntries = aLine.Trim().Split(new Char[] { ' ', '\t' });
 
-                        // Skips blank lines and comment lines whose address field contains "#". A
-                        // line with no host name makes lineEntries[1] throw
-                        // IndexOutOfRangeException, which none of the catch blocks handle.
-                        if (aLine != string.Empty && !lineEntries[0].Contains("#"))
+                        // Skips blank or whitespace-only lines, lines with an address and no host
+                        // name, and comment lines whose address field contains "#", also indented.
+                        if (lineEntries.Length > 1 && !lineEntries[0].Contains("#"))
                         {
                             Node.ApplyOptionSettings();
 

@@ -761,8 +761,7 @@ namespace VisualEther
                     {
                         OptionsForm.Config.WiresharkLogFile = filename;
                         OptionsForm.Config.ParsingTemplate = Path.GetFullPath(parameters[1]);
-                        // GenerateFdlFile reads the template path from this text box, not from the
-                        // config, so the text box must be set before generation starts.
+                        // The text box shows the same path that GenerateFdlFile reads from the config.
                         mainForm.TemplateFilePath.Text = OptionsForm.Config.ParsingTemplate;
                         // Runs synchronously on the calling thread and reports through the console
                         // progress callback. No message loop is running here.
@@ -939,9 +938,16 @@ namespace VisualEther
 
             if (openFileDialog.ShowDialog() == DialogResult.OK)
             {
-                WiresharkLogFilePath.Text = openFileDialog.FileName;
+                if (IsFileNameValid(openFileDialog.FileName))
+                {
+                    WiresharkLogFilePath.Text = openFileDialog.FileName;
 
-                viewPDMLButton.Enabled = true;
+                    viewPDMLButton.Enabled = true;
+                }
+                else
+                {
+                    MessageBox.Show("Characters & and ' are not permitted in a file name. Please rename file.", "Invalid file name", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
             }
         }
 
@@ -1013,12 +1019,15 @@ namespace VisualEther
                 process.Start();
 
                 // Standard output is read to the end and discarded. Only standard error decides
-                // the outcome.
+                // the outcome; it is read at the same time, so a full pipe cannot stall the tool.
+                var errorReader = process.StandardError.ReadToEndAsync();
+
                 process.StandardOutput.ReadToEnd();
 
-                string err = process.StandardError.ReadToEnd();
+                string err = errorReader.Result;
 
                 process.WaitForExit();
+                process.Close();
 
                 // Any text on standard error, even a warning, is reported as an error. Only an
                 // empty stream counts as success.
@@ -1100,7 +1109,7 @@ namespace VisualEther
 
             try
             {
-                if (Startup.VisualEtherMainThread(this.TemplateFilePath.Text, pw))
+                if (Startup.VisualEtherMainThread(OptionsForm.Config.ParsingTemplate, pw))
                 {
                     GenerateDocuments(pw);
 
@@ -1240,9 +1249,9 @@ namespace VisualEther
         /// </summary>
         private Process InvokeWireshark(string wiresharkPcapFile)
         {
-            // wireshark.exe is expected in the same folder as the configured tshark. The stored
-            // path is used without expanding environment variables.
-            string wireshark = Path.Combine(Path.GetDirectoryName(OptionsForm.Config.TsharkPath), "wireshark.exe");
+            // wireshark.exe is expected in the same folder as the configured tshark, with its
+            // environment variables expanded as in the startup check.
+            string wireshark = Path.Combine(Path.GetDirectoryName(Environment.ExpandEnvironmentVariables(OptionsForm.Config.TsharkPath)), "wireshark.exe");
 
             Process process = null;
             try

@@ -87,6 +87,9 @@ namespace VisualEther
           if ( strName == "xml.cdata" )
           {
             strMatchString = xmlTagString + ": " + strMatchString;
+            // The text goes into a quoted statement, so it is converted as the String format is.
+            if ( format == Format.String )
+              strMatchString = Utilities.ConvertToFdlString( strMatchString );
             if ( Detailed )
             {
               showName = strMatchString;

@@ -164,7 +164,7 @@ namespace VisualEther
 
         private static string SplitWiresharkLogFile(string wiresharkLogFilePath, IProgressCallback callback)
         {
-            string editCapPath = Path.Combine(Path.GetDirectoryName(OptionsForm.Config.TsharkPath), "editcap.exe");
+            string editCapPath = Path.Combine(Path.GetDirectoryName(Environment.ExpandEnvironmentVariables(OptionsForm.Config.TsharkPath)), "editcap.exe");
             int fragmentSize = OptionsForm.Config.FragmentSize;
             string directory = Path.GetDirectoryName(wiresharkLogFilePath);
             string fileExtension = Path.GetExtension(wiresharkLogFilePath);
@@ -216,8 +216,16 @@ namespace VisualEther
             process.StartInfo.CreateNoWindow = true;
             process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
+            // Fragments of an earlier split of this capture are removed, so that only this run's
+            // fragments match the patterns below.
+            foreach (string oldFragmentFile in Directory.GetFiles(cacheDir, Path.GetFileNameWithoutExtension(firstFragmentFilePath) + "_*_*" + Path.GetExtension(firstFragmentFilePath)))
+            {
+                File.Delete(oldFragmentFile);
+            }
+
             process.Start();
             process.WaitForExit();
+            process.Close();
 
             string firstFragmentFileName = Path.GetFileNameWithoutExtension(firstFragmentFilePath);
             string firstFragmentFileExtension = Path.GetExtension(firstFragmentFilePath);
@@ -281,6 +289,7 @@ namespace VisualEther
 
             process.Start();
             process.WaitForExit();
+            process.Close();
 
             CleanupPdmlFile(rawFilePath, wiresharkPdmlFilePath);
             callback.DisplayMessage("Sucessfully generated PDML file from PCAP: " + wiresharkPdmlFilePath, ProgressWindow.MessageType.INFORMATION);
@@ -299,8 +308,9 @@ namespace VisualEther
 
             // From xml spec valid chars:
             // #x9 | #xA | #xD | [#x20-#xD7FF] | [#xE000-#xFFFD] | [#x10000-#x10FFFF]     
-            // any Unicode character, excluding the surrogate blocks, FFFE, and FFFF.
-            return new string(text.Where(ch => System.Xml.XmlConvert.IsXmlChar(ch)).ToArray());
+            // any Unicode character, excluding the surrogate blocks, FFFE, and FFFF. A surrogate
+            // pair stands for one character of [#x10000-#x10FFFF], so both of its halves are kept.
+            return new string(text.Where((ch, i) => System.Xml.XmlConvert.IsXmlChar(ch) || char.IsSurrogatePair(text, i) || (i > 0 && char.IsSurrogatePair(text, i - 1))).ToArray());
         }
 
 
@@ -338,7 +348,7 @@ namespace VisualEther
         /// </summary>
         private static string GenerateScriptForPdmlGeneration(string wiresharkLogFileDirectory)
         {
-            if (!File.Exists(OptionsForm.Config.TsharkPath))
+            if (!File.Exists(Environment.ExpandEnvironmentVariables(OptionsForm.Config.TsharkPath)))
             {
                 throw new InvalidOperationException("Could not find tshark at the path: " + OptionsForm.Config.TsharkPath + " (Check tshark path in Options Dialog)");
             }
@@ -352,7 +362,7 @@ namespace VisualEther
             // %1 ("$1" in sh) is the capture and %2 ("$2") is the raw PDML output path, which are
             // passed quoted in that order by ConvertToPdml.
             string scriptContents = String.Format(IsWindows ? "\"{0}\" -r %1 -T pdml > %2\n" : "\"{0}\" -r \"$1\" -T pdml > \"$2\"\n", 
-                OptionsForm.Config.TsharkPath
+                Environment.ExpandEnvironmentVariables(OptionsForm.Config.TsharkPath)
                 );
 
             File.WriteAllText(scriptPath, scriptContents);
@@ -462,46 +472,53 @@ namespace VisualEther
             MessageFilter.Node.ApplyOptionSettings();
 
             XmlTextReader reader = new XmlTextReader(pdmlFile);
-            m_fdlGenerator.ResetFDLContents();
-
-            // 
-            // Load the Host file if any
-            //
-            string xmiLogFileDirectory = Path.GetDirectoryName(pdmlFile);
-
-            m_fdlGenerator.GenerateHostsDictionary(xmiLogFileDirectory);
-
-            int lastDotPosition = pdmlFile.LastIndexOf('.');
-
-
-            m_fdlGenerator.FolderForFDL = OptionsForm.Config.GenerationPath;
-            Directory.CreateDirectory(m_fdlGenerator.FolderForFDL);
-
-            // rawLogFile stays null, so ProcessPacket always receives null here.
-            StreamWriter rawLogFile = null;
-
-            // 
-            // Iterate through the PDML file. 
-            // 
-            while (reader.Read())
+            try
             {
-                reader.MoveToContent();
+                m_fdlGenerator.ResetFDLContents();
 
-                if (reader.NodeType == XmlNodeType.Element && reader.Name == "packet")
+                // 
+                // Load the Host file if any
+                //
+                string xmiLogFileDirectory = Path.GetDirectoryName(pdmlFile);
+
+                m_fdlGenerator.GenerateHostsDictionary(xmiLogFileDirectory);
+
+                int lastDotPosition = pdmlFile.LastIndexOf('.');
+
+
+                m_fdlGenerator.FolderForFDL = OptionsForm.Config.GenerationPath;
+                Directory.CreateDirectory(m_fdlGenerator.FolderForFDL);
+
+                // rawLogFile stays null, so ProcessPacket always receives null here.
+                StreamWriter rawLogFile = null;
+
+                // 
+                // Iterate through the PDML file. 
+                // 
+                while (reader.Read())
                 {
-                    m_fdlGenerator.ProcessPacket(reader, rawLogFile);
-                }
-            }
-            // Progress goes 20 after the filters, 40 after the packets and 60 after the FDL is
-            // stored, out of the 0 to 100 range set in Begin.
-            m_callback.StepTo(40);
-            if (m_fdlGenerator.IgnoredMessagesDueToTooManyEntities == true)
-            {
-                m_callback.DisplayMessage("The PCAP file contained interactions between too many entities: Some messages were ignored", ProgressWindow.MessageType.WARNING);
-            }
+                    reader.MoveToContent();
 
-            m_callback.DisplayMessage("Loaded PDML File and Read All Filters", ProgressWindow.MessageType.INFORMATION);
-            reader.Close();
+                    if (reader.NodeType == XmlNodeType.Element && reader.Name == "packet")
+                    {
+                        m_fdlGenerator.ProcessPacket(reader, rawLogFile);
+                    }
+                }
+                // Progress goes 20 after the filters, 40 after the packets and 60 after the FDL is
+                // stored, out of the 0 to 100 range set in Begin.
+                m_callback.StepTo(40);
+                if (m_fdlGenerator.IgnoredMessagesDueToTooManyEntities == true)
+                {
+                    m_callback.DisplayMessage("The PCAP file contained interactions between too many entities: Some messages were ignored", ProgressWindow.MessageType.WARNING);
+                }
+
+                m_callback.DisplayMessage("Loaded PDML File and Read All Filters", ProgressWindow.MessageType.INFORMATION);
+            }
+            finally
+            {
+                // Closed on every path, so a failed run leaves the PDML file free for the next.
+                reader.Close();
+            }
         }
 
         private static void StoreFdlFile(string xmlLogFile)

@@ -47,14 +47,12 @@ namespace VisualEther
 
 		public void StoreFDLFile(string xmlLogFile) {
 			string projFile = "";
-			int len = xmlLogFile.LastIndexOf('.');
 			string appPath  = System.Windows.Forms.Application.ExecutablePath;
 			string newFile;
 			string projTemplate = System.IO.Path.GetDirectoryName(appPath) +"\\SequenceProject.scn";
-			// LastIndexOf returns -1 when the log name has no dot, and Substring then throws; the
-			// folder is the log path minus its extension, e.g. "C:\\logs\\run1.xml" gives
-			// "C:\\logs\\run1".
-			projFile = xmlLogFile.Substring(0, len);
+			// The folder is the log path minus the extension of its file name, e.g.
+			// "C:\\logs\\run1.xml" gives "C:\\logs\\run1"; a dot in a folder name is kept.
+			projFile = Path.ChangeExtension(xmlLogFile, null);
 			System.IO.Directory.CreateDirectory(projFile);
 			// Changes the process-wide working directory, which affects any later relative path in
 			// the program.

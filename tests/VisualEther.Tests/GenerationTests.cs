@@ -77,6 +77,40 @@ namespace VisualEther.Tests
             Assert.Contains("Reusing previously generated PDML file", second);
             Assert.DoesNotContain("Generating PDML file from PCAP", second);
             Assert.Contains("Generated All Documents", second);
+
+            // A capture replaced by one that starts later is split again beside the old fragments.
+            byte[] later = File.ReadAllBytes(capture);
+            later[25]++;
+            File.WriteAllBytes(capture, later);
+            File.SetLastWriteTime(capture, System.DateTime.Now.AddMinutes(1));
+
+            string third = vether.Run(capture, template);
+
+            Assert.Contains("Generating PDML file from PCAP", third);
+            Assert.Contains("Generated All Documents", third);
+        }
+
+        [Fact]
+        public void LongDiagnosticsOfTheBuildToolAreReadToTheEnd()
+        {
+            string evstudio = Path.Combine(OutputFolder, "EventStudio", "evstudio.exe");
+            string standIn = File.ReadAllText(evstudio);
+            try
+            {
+                // The stand-in's build also writes 200000 bytes of diagnostics, more than a pipe holds.
+                File.WriteAllText(evstudio, standIn.Replace("build)\n", "build)\n    head -c 200000 /dev/zero | tr '\\0' w >&2\n"));
+                var vether = new VEther();
+                string output = vether.Run(
+                    vether.Write("trace.pdml.xml", Pdml(Packet(1, "10.0.0.1", "10.0.0.2", Op("REQUEST")))),
+                    vether.Write("template.fxt.xml", Template("<ip-message><opcode display=\"brief\">t.op</opcode></ip-message>")));
+
+                Assert.Contains("ERROR: " + new string('w', 200000), output);
+                Assert.Contains("Generated All Documents", output);
+            }
+            finally
+            {
+                File.WriteAllText(evstudio, standIn);
+            }
         }
 
         [Fact]

@@ -19,6 +19,7 @@ namespace VisualEther.Tests
                 Template(
                     "<ip-message bookmark=\"true\" style=\"s1\"><opcode display=\"brief\" match=\"REGISTER\">t.op</opcode></ip-message>",
                     "<ip-message><opcode display=\"brief\" regex-match=\"^CODE (\\d+)$\" regex-replace=\"Status $1\">t.op</opcode></ip-message>",
+                    "<ip-message><opcode display=\"brief\" match=\"NOTE\">t.op</opcode><param>xml.tag</param></ip-message>",
                     "<ip-message filter=\"true\"><opcode display=\"brief\" not-match=\"IGNORED\">t.op</opcode>" +
                     "<param>t.plain</param><param>t.detail</param><param display=\"brief\">t.brief</param>" +
                     "<param skip=\"1\">t.rep</param><param>t.extra</param></ip-message>"),
@@ -27,14 +28,18 @@ namespace VisualEther.Tests
                 Packet(3, "10.0.0.1", "10.0.0.2", Op("PING"), "<field name=\"t.plain\" show=\"nv\"/>", Field("t.detail", "abc"),
                     Field("t.brief", "b"), Field("t.rep", "r1"), Field("t.rep", "r2"), Field("t.extra", "e")),
                 Packet(4, "10.0.0.1", "10.0.0.2", Op("PING")),
-                Packet(5, "10.0.0.1", "10.0.0.2", Op("IGNORED")));
+                Packet(5, "10.0.0.1", "10.0.0.2", Op("IGNORED")),
+                Packet(6, "10.0.0.1", "10.0.0.2", Op("NOTE"), "<field name=\"xml.tag\" showname=\"&lt;n&gt;\" show=\"&lt;n&gt;\"/>",
+                    "<field name=\"xml.cdata\" showname=\"say &quot;hi&quot;\" show=\"say &quot;hi&quot;\"/>"));
 
             Assert.Contains("    heading \"REGISTER\"\r\n    [s1] \"REGISTER\"  : \"10.0.0.1\" -> \"10.0.0.2\"  <HYPERLINK/1.htm>", fdl.Replace("\n", "\r\n").Replace("\r\r", "\r"));
             Assert.Contains("    \"Status 200\"  : \"10.0.0.2\" -> \"10.0.0.1\"  <HYPERLINK/2.htm>", fdl);
             Assert.Contains("    \"PING\" (\"nv\"" + Next + "\"Detail: abc\"" + Next + "\"t.brief\" = \"b\"" + Next + "\"Rep: r2\") : \"10.0.0.1\" -> \"10.0.0.2\"  <HYPERLINK/3.htm>", fdl);
             Assert.Single(Regex.Matches(fdl, "\"PING\""));
             Assert.DoesNotContain("IGNORED", fdl);
-            Assert.Equal(3, Regex.Matches(fdl, "HYPERLINK/").Count);
+            // The text of an XML element is quoted as any other field's.
+            Assert.Contains("    \"NOTE\" (\"<n>: say 'hi'\") : ", fdl);
+            Assert.Equal(4, Regex.Matches(fdl, "HYPERLINK/").Count);
         }
 
         private static readonly string Template1 = Template("<ip-message><opcode display=\"brief\">t.op</opcode></ip-message>");
@@ -63,6 +68,11 @@ namespace VisualEther.Tests
             Assert.Contains("eternal: \"alice\"\n", one);
             Assert.Contains("\"A\"  : \"alice\" -> \"bob\"", one);
             Assert.DoesNotContain("component:", one);
+
+            // Blank and indented comment lines and an address without a name are passed over.
+            string loose = HostsDiagram("10.0.0.3\n \t \n  # address name\n10.0.0.1 alice\n10.0.0.2 bob\n");
+            Assert.Contains("\"A\"  : \"alice\" -> \"bob\"", loose);
+            Assert.Contains("\"B\"  : \"bob\" -> \"10.0.0.3\"", loose);
 
             string two = HostsDiagram("# address name\n10.0.0.1 alice.pc1\n10.0.0.2 bob.pc2\n10.0.0.3 carol.pc2\n");
             Assert.Contains("component: \"pc2\"\n", two);
