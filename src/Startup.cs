@@ -216,9 +216,16 @@ namespace VisualEther
             process.StartInfo.CreateNoWindow = true;
             process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
+            string firstFragmentFileName = Path.GetFileNameWithoutExtension(firstFragmentFilePath);
+            string firstFragmentFileExtension = Path.GetExtension(firstFragmentFilePath);
+
+            // The pattern is built from the name without the extension so that the fragment
+            // numbers inserted by editcap fall between the name and the extension.
+            string fragmentSearchPattern = firstFragmentFileName + "_*_*" + firstFragmentFileExtension;
+
             // Fragments of an earlier split of this capture are removed, so that only this run's
             // fragments match the patterns below.
-            foreach (string oldFragmentFile in Directory.GetFiles(cacheDir, Path.GetFileNameWithoutExtension(firstFragmentFilePath) + "_*_*" + Path.GetExtension(firstFragmentFilePath)))
+            foreach (string oldFragmentFile in Directory.GetFiles(cacheDir, fragmentSearchPattern))
             {
                 File.Delete(oldFragmentFile);
             }
@@ -227,12 +234,6 @@ namespace VisualEther
             process.WaitForExit();
             process.Close();
 
-            string firstFragmentFileName = Path.GetFileNameWithoutExtension(firstFragmentFilePath);
-            string firstFragmentFileExtension = Path.GetExtension(firstFragmentFilePath);
-
-            // The pattern is built from the name without the extension so that the fragment
-            // numbers inserted by editcap fall between the name and the extension.
-            string fragmentSearchPattern = firstFragmentFileName + "_*_*" + firstFragmentFileExtension;
             string[] fragmentFiles = Directory.GetFiles(cacheDir, fragmentSearchPattern);
 
             if (fragmentFiles.Length > 1)
