@@ -309,10 +309,10 @@ namespace VisualEther
         {
             string nodeObject = node.FullObjectName;
             
-            string modIpAddress = nodeObject.Replace(" .", ".").Replace(" :", ":");
-            string[] ipAddressSplit = Regex.Split(modIpAddress, Utilities.PortDelimiter);
+            string strippedObjectName = nodeObject.Replace(" .", ".").Replace(" :", ":");
+            string[] ipAddressSplit = Regex.Split(strippedObjectName, Utilities.PortDelimiter);
             
-            modIpAddress = ipAddressSplit[0];
+            string modIpAddress = ipAddressSplit[0];
 
             if (Node.IsPortRequired)
                 modIpAddress += Utilities.PortDelimiter;
@@ -325,7 +325,7 @@ namespace VisualEther
                 {
                     // Keeps the port suffix by replacing only the address part of the name, with
                     // its spaces removed as in the key, with the host object name.
-                    var port = nodeObject.Replace(" .", ".").Replace(" :", ":").Replace(ipAddressSplit[0], endpoint.FullObjectName);
+                    var port = strippedObjectName.Replace(ipAddressSplit[0], endpoint.FullObjectName);
                     return new MessageEndpoint(endpoint.FullComponentName, endpoint.FullObjectName, port);
                 }
 

@@ -349,7 +349,9 @@ namespace VisualEther
         /// </summary>
         private static string GenerateScriptForPdmlGeneration(string wiresharkLogFileDirectory)
         {
-            if (!File.Exists(Environment.ExpandEnvironmentVariables(OptionsForm.Config.TsharkPath)))
+            string tsharkPath = Environment.ExpandEnvironmentVariables(OptionsForm.Config.TsharkPath);
+
+            if (!File.Exists(tsharkPath))
             {
                 throw new InvalidOperationException("Could not find tshark at the path: " + OptionsForm.Config.TsharkPath + " (Check tshark path in Options Dialog)");
             }
@@ -363,7 +365,7 @@ namespace VisualEther
             // %1 ("$1" in sh) is the capture and %2 ("$2") is the raw PDML output path, which are
             // passed quoted in that order by ConvertToPdml.
             string scriptContents = String.Format(IsWindows ? "\"{0}\" -r %1 -T pdml > %2\n" : "\"{0}\" -r \"$1\" -T pdml > \"$2\"\n", 
-                Environment.ExpandEnvironmentVariables(OptionsForm.Config.TsharkPath)
+                tsharkPath
                 );
 
             File.WriteAllText(scriptPath, scriptContents);
