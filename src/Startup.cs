@@ -7,9 +7,6 @@ using System.Windows.Forms;
 using System.Xml.Schema;
 using System.Xml;
 using System.IO;
-using System.Collections.Generic;
-using System.Xml;
-using VisualEther;
 
 namespace VisualEther
 {
