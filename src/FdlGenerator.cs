@@ -50,7 +50,7 @@ namespace VisualEther
         /// Consumes the reader up to and including the closing "packet" element, so the reader must
         /// sit inside one packet. The next call then starts on the following packet.
         /// </summary>
-        public void ProcessPacket(XmlReader reader, StreamWriter fwriter)
+        public void ProcessPacket(XmlReader reader)
         {
             bool readOneMorePacketElement = true;
             // Filter state and PacketList hold data from the previous packet, so they are cleared

@@ -434,7 +434,6 @@ namespace VisualEther
                 || tagName == "udp-message"
                 || tagName == "tcp-message"
                 || tagName == "sctp-message"
-                || tagName == "message"
                 || tagName == "ipv6-message"
                 || tagName == "udpv6-message"
                 || tagName == "tcpv6-message"
@@ -479,18 +478,12 @@ namespace VisualEther
                 // 
                 // Load the Host file if any
                 //
-                string xmiLogFileDirectory = Path.GetDirectoryName(pdmlFile);
+                string pdmlFileDirectory = Path.GetDirectoryName(pdmlFile);
 
-                m_fdlGenerator.GenerateHostsDictionary(xmiLogFileDirectory);
-
-                int lastDotPosition = pdmlFile.LastIndexOf('.');
-
+                m_fdlGenerator.GenerateHostsDictionary(pdmlFileDirectory);
 
                 m_fdlGenerator.FolderForFDL = OptionsForm.Config.GenerationPath;
                 Directory.CreateDirectory(m_fdlGenerator.FolderForFDL);
-
-                // rawLogFile stays null, so ProcessPacket always receives null here.
-                StreamWriter rawLogFile = null;
 
                 // 
                 // Iterate through the PDML file. 
@@ -501,7 +494,7 @@ namespace VisualEther
 
                     if (reader.NodeType == XmlNodeType.Element && reader.Name == "packet")
                     {
-                        m_fdlGenerator.ProcessPacket(reader, rawLogFile);
+                        m_fdlGenerator.ProcessPacket(reader);
                     }
                 }
                 // Progress goes 20 after the filters, 40 after the packets and 60 after the FDL is
