@@ -230,17 +230,6 @@ namespace VisualEther
 
         private void AddFdlHeader(StreamWriter fwriter, string title)
         {
-            // FolderForFDL needs at least two backslash-separated parent levels, or Substring
-            // throws on -1. The genDirAlias and documentsDirAlias values are not used later in
-            // this method.
-            int lastIndexOfSlash = FolderForFDL.LastIndexOf('\\');
-
-            string genDirAlias = FolderForFDL.Substring(0, lastIndexOfSlash);
-
-            lastIndexOfSlash = genDirAlias.LastIndexOf('\\');
-
-            string documentsDirAlias = genDirAlias.Substring(0, lastIndexOfSlash);
-
             StyleAndThemeFile = OptionsForm.Config.StyleAndThemeFilePath;
             
             // An empty setting means no style file, so no #include line is written.
@@ -543,25 +532,25 @@ namespace VisualEther
                     // An object part cannot reuse any earlier part. A processor part cannot reuse
                     // an earlier object or module. A module part cannot reuse an earlier object or
                     // processor.
-                    if (IsHostNameTokenRepeated(currentHostSplit[0])
-                        || IsHostNameTokenRepeated(currentHostSplit[1],
-                            previousHostSplit => new[] { previousHostSplit[0], previousHostSplit[2] })
-                        || IsHostNameTokenRepeated(currentHostSplit[2],
+                    if (IsHostNameTokenRepeated(currentHostSplit[Object])
+                        || IsHostNameTokenRepeated(currentHostSplit[Component],
+                            previousHostSplit => new[] { previousHostSplit[Object], previousHostSplit[Module] })
+                        || IsHostNameTokenRepeated(currentHostSplit[Module],
                             previousHostSplit => previousHostSplit.Take(2))
                         )
                         return false;
                 }
                 else if (currentHostSplit.Length == 2)
                 {
-                    if (IsHostNameTokenRepeated(currentHostSplit[0])
-                    || IsHostNameTokenRepeated(currentHostSplit[1],
+                    if (IsHostNameTokenRepeated(currentHostSplit[Object])
+                    || IsHostNameTokenRepeated(currentHostSplit[Component],
                        previousHostSplit => previousHostSplit.Take(1))
                     )
                         return false;
                 }
                 else if (currentHostSplit.Length < 2)
                 {
-                    if (IsHostNameTokenRepeated(currentHostSplit[0]))
+                    if (IsHostNameTokenRepeated(currentHostSplit[Object]))
                         return false;
                 }
 
@@ -569,16 +558,16 @@ namespace VisualEther
                 {
                     foreach (string[] previousHost in previousHosts)
                     {
-                        if (currentHostSplit[1] == previousHost[0])
+                        if (currentHostSplit[Component] == previousHost[Object])
                             return false;
                         // The same processor under a different module is rejected, so each
                         // processor belongs to a single module.
-                        if (currentHostSplit[1] == previousHost[1] &&
-                            currentHostSplit.Length > 2 && currentHostSplit[2] != previousHost[2])
+                        if (currentHostSplit[Component] == previousHost[Component] &&
+                            currentHostSplit.Length > 2 && currentHostSplit[Module] != previousHost[Module])
                             return false;
-                        if (currentHostSplit.Length > 2 && currentHostSplit[1] == previousHost[2])
+                        if (currentHostSplit.Length > 2 && currentHostSplit[Component] == previousHost[Module])
                             return false;
-                        if (currentHostSplit.Length > 2 && currentHostSplit[2] == previousHost[1])
+                        if (currentHostSplit.Length > 2 && currentHostSplit[Module] == previousHost[Component])
                             return false;
                     }
                 }
@@ -659,9 +648,9 @@ namespace VisualEther
 
             public void ResetFilterElements()
             {
-                for (int Count = 0; Count < m_filterCount; Count++)
+                for (int indexOfFilter = 0; indexOfFilter < m_filterCount; indexOfFilter++)
                 {
-                    m_messageFilter[Count].ResetFilterElements();
+                    m_messageFilter[indexOfFilter].ResetFilterElements();
                 }
             }
 
