@@ -1090,8 +1090,6 @@ namespace VisualEther
                 {
                     Utilities.OpenWithShell(pdfDoc);
                 }
-
-                process = null;
             }
             catch (Exception ex)
             {
@@ -1293,7 +1291,6 @@ namespace VisualEther
             string documentFile =
                 Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "VisualEtherProtocolAnalyzer.pdf");
             OpenPdf(documentFile);
-            return;
         }
 
         private void MainForm_Load(object sender, EventArgs e)

@@ -833,8 +833,7 @@ namespace VisualEther
       public string[] PrepareNode ( string hostFileAddress, string port )
       {
         char[] delimiter = { '.' };
-        string[] arraystr = hostFileAddress.Split(delimiter);
-        return arraystr;
+        return hostFileAddress.Split(delimiter);
 
       }
 

@@ -85,8 +85,7 @@ namespace VisualEther
         /// </summary>
         private static void CheckAndNest(StreamWriter fwriter, PacketElement previous, PacketElement current)
         {
-            var nestingDelta = 0;
-            nestingDelta = current.NestingLevel - previous.NestingLevel;
+            var nestingDelta = current.NestingLevel - previous.NestingLevel;
 
             if (nestingDelta > 0)
             {
